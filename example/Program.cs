@@ -1,8 +1,10 @@
-// The library's start: creates the clients from arguments or environment and prints what each job returns.
+// The library's start: creates the clients from arguments or environment, prints what each job returns,
+// then prints each organization change that arrives over the WebSocket until Enter is pressed.
 //   dotnet run --project example -- <menu url> <menu token> <organization url> <organization token> <terminal id>
 // or with MENU_URL, MENU_TOKEN, ORGANIZATION_URL, ORGANIZATION_TOKEN and TERMINAL_ID set.
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Clients.Ixtano.Clients;
 using Clients.Ixtano.Enums;
 using Clients.Ixtano.Models;
@@ -38,3 +40,17 @@ Console.WriteLine($"Organizations: {string.Join(", ", organizationClient.GetOrga
 Console.WriteLine($"Terminal's organization: {organizationClient.GetOrganization()?.Name}");
 Console.WriteLine($"QR code value: {organizationClient.GetQrCodeValue()}");
 Console.WriteLine($"WebSocket address: {organizationClient.GetWebSocketAddress()}");
+
+var webSocketClient = new WebSocketOrganizationClient(organizationClient, cache, logger, config);
+var ended = new TaskCompletionSource();
+webSocketClient.GetChangeOrganizationSetting().Subscribe(
+    organization => Console.WriteLine($"Organization changed: {organization?.Id} {organization?.Name}"),
+    error =>
+    {
+        Console.WriteLine($"WebSocket failed: {error.Message}");
+        ended.TrySetResult();
+    },
+    () => ended.TrySetResult());
+webSocketClient.Start();
+Console.WriteLine("Following organization changes; press Enter to stop.");
+await Task.WhenAny(ended.Task, Task.Run(Console.ReadLine));

@@ -2,6 +2,7 @@
 // and ../shared/wire.md. It serves the data of a JSON file given at start on 127.0.0.1:
 //   dotnet run --project stubs -- stubs/data.json [http://127.0.0.1:5080]
 using System.Collections.Concurrent;
+using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -37,11 +38,25 @@ namespace Stubs
         [property: JsonPropertyName("channel_name")] string ChannelName);
 
     /// <summary>
+    /// A message from a WebSocket client; only pusher:subscribe is read.
+    /// </summary>
+    public record ClientMessage(string Event, SubscribeData? Data);
+
+    /// <summary>
+    /// The data of pusher:subscribe.
+    /// </summary>
+    public record SubscribeData(string Channel, string? Auth);
+
+    /// <summary>
     /// Both services in one ASP.NET Core program.
     /// </summary>
     public sealed class StandIn : IAsyncDisposable
     {
         private readonly WebApplication _app;
+        private readonly Timer _watch;
+        private readonly SemaphoreSlim _send = new(1);
+        private readonly List<(WebSocket Socket, string Channel)> _subscriptions = new();
+        private string _text;
         private ServiceData _data;
 
         /// <summary>
@@ -59,13 +74,27 @@ namespace Stubs
         /// </summary>
         public string Url => _app.Urls.First();
 
+        /// <summary>
+        /// Channels subscribed now, one entry per socket and channel.
+        /// </summary>
+        public List<string> Channels
+        {
+            get
+            {
+                lock (_subscriptions)
+                    return _subscriptions.Select(item => item.Channel).ToList();
+            }
+        }
+
         private StandIn(string dataFile, string url)
         {
-            _data = JsonSerializer.Deserialize<ServiceData>(File.ReadAllText(dataFile), JsonSerializerOptions.Web)!;
+            _text = File.ReadAllText(dataFile);
+            _data = JsonSerializer.Deserialize<ServiceData>(_text, JsonSerializerOptions.Web)!;
             var builder = WebApplication.CreateBuilder();
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls(url);
             _app = builder.Build();
+            _app.UseWebSockets();
             _app.Use((context, next) =>
             {
                 Requests.Enqueue(context.Request.Path);
@@ -89,6 +118,8 @@ namespace Stubs
             organization.MapGet("/settings", () => new { success = true, settings = _data.Settings });
             organization.MapGet("/ws/url", (HttpContext context) => Value($"ws://{context.Request.Host}/app"));
             organization.MapPost("/ws/auth", (AuthRequest request) => Value(Sign(request.SocketId, request.ChannelName)));
+            _app.Map("/app", Connect);
+            _watch = new Timer(_ => _ = Reload(dataFile), null, 500, 500);
         }
 
         /// <summary>
@@ -119,7 +150,84 @@ namespace Stubs
 
         public ValueTask DisposeAsync()
         {
+            _watch.Dispose();
             return _app.DisposeAsync();
+        }
+
+        /// <summary>
+        /// A Pusher-style socket: connection_established with a socket id, then signed subscriptions.
+        /// </summary>
+        private async Task Connect(HttpContext context)
+        {
+            using var socket = await context.WebSockets.AcceptWebSocketAsync();
+            var socketId = $"{Random.Shared.Next()}.{Random.Shared.Next()}";
+            var buffer = new byte[8192];
+            try
+            {
+                await Send(socket, "pusher:connection_established", null, new { socket_id = socketId });
+                while (true)
+                {
+                    var received = await socket.ReceiveAsync(buffer, context.RequestAborted);
+                    if (received.MessageType == WebSocketMessageType.Close)
+                        return;
+                    var message = JsonSerializer.Deserialize<ClientMessage>(buffer.AsSpan(0, received.Count), JsonSerializerOptions.Web)!;
+                    if (message.Event != "pusher:subscribe" || message.Data == null)
+                        continue;
+                    if (message.Data.Auth != Sign(socketId, message.Data.Channel))
+                    {
+                        await Send(socket, "pusher:error", null, new { message = "Invalid signature", code = 4009 });
+                        continue;
+                    }
+                    lock (_subscriptions)
+                        _subscriptions.Add((socket, message.Data.Channel));
+                    await Send(socket, "pusher_internal:subscription_succeeded", message.Data.Channel, new { });
+                }
+            }
+            finally
+            {
+                lock (_subscriptions)
+                    _subscriptions.RemoveAll(item => item.Socket == socket);
+            }
+        }
+
+        /// <summary>
+        /// Reads the data file again when it changed, and sends OrganizationFiscalsUpdated on the
+        /// channel of each organization whose entry changed.
+        /// </summary>
+        private async Task Reload(string dataFile)
+        {
+            var text = File.ReadAllText(dataFile);
+            if (text == _text)
+                return;
+            var data = JsonSerializer.Deserialize<ServiceData>(text, JsonSerializerOptions.Web)!;
+            var changed = data.Organizations.Except(_data.Organizations).ToList();
+            (_text, _data) = (text, data);
+            foreach (var item in changed)
+            {
+                var channel = $"private-organization-fiscal-{item.Id}";
+                List<WebSocket> sockets;
+                lock (_subscriptions)
+                    sockets = _subscriptions.Where(entry => entry.Channel == channel).Select(entry => entry.Socket).ToList();
+                foreach (var socket in sockets)
+                    await Send(socket, "App\\Events\\OrganizationFiscalsUpdated", channel, item);
+            }
+        }
+
+        /// <summary>
+        /// A Pusher message, its data a JSON string; one send at a time.
+        /// </summary>
+        private async Task Send(WebSocket socket, string @event, string? channel, object data)
+        {
+            var message = JsonSerializer.Serialize(new { @event, channel, data = JsonSerializer.Serialize(data, JsonSerializerOptions.Web) });
+            await _send.WaitAsync();
+            try
+            {
+                await socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, default);
+            }
+            finally
+            {
+                _send.Release();
+            }
         }
 
         private static IResult Value(string value)

@@ -17,7 +17,8 @@ namespace Clients.Ixtano.Clients
 {
     /// <summary>
     /// Keeps a socket open to the organization service, subscribes to the terminal's private fiscal
-    /// channel and reacts to update events by refreshing the cached organization.
+    /// channel and reacts to update events by refreshing the cached organization and handing it to
+    /// the subscribers of GetChangeOrganizationSetting().
     /// </summary>
     public class WebSocketOrganizationClient : IWebSocketClient
     {
@@ -66,9 +67,9 @@ namespace Clients.Ixtano.Clients
         private void UpdateEvent(object message)
         {
             // The cache entry is removed first so GetOrganization fetches fresh data instead of
-            // returning the cached copy.
+            // returning the cached copy; the fresh organization goes to the subscribers.
             _cache?.Remove(CacheKey);
-            _client?.GetOrganization(_config.TerminalId);
+            _organizationObserver.OnNext(_client?.GetOrganization(_config.TerminalId));
         }
 
         /// <summary>
@@ -100,7 +101,7 @@ namespace Clients.Ixtano.Clients
             try
             {
                 var url = _client?.GetWebSocketAddress(); 
-                if (url == null)
+                if (string.IsNullOrEmpty(url))
                 {
                     throw new ArgumentException("Не удалось получить адрес для подключения к WebSocket");
                 }

@@ -1,0 +1,50 @@
+using System;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading.Tasks;
+using Clients.Ixtano.Clients;
+using Serilog.Core;
+using Xunit;
+using static Clients.Ixtano.Tests.TestData;
+
+namespace Clients.Ixtano.Tests
+{
+    /// <summary>
+    /// WebSocketOrganizationClient following organization changes through the stand-in's socket.
+    /// </summary>
+    public class WebSocketOrganizationClientTests
+    {
+        [Fact]
+        public async Task ChangeOfTheTerminalOrganizationReachesTheSubscribers()
+        {
+            await using var standIn = await Start(Data, out var dataFile);
+            var cache = NewCache();
+            var config = Config(standIn);
+            var client = new WebSocketOrganizationClient(new OrganizationClient(config, Logger.None, cache), cache, Logger.None, config);
+            var changed = client.GetChangeOrganizationSetting().FirstAsync().ToTask();
+
+            client.Start();
+            for (var i = 0; i < 100 && !standIn.Channels.Contains($"private-organization-fiscal-{Cafe}"); i++)
+                await Task.Delay(100);
+            Write(dataFile, Data with { Organizations = [new Stubs.Item(Bakery, "Bakery"), new Stubs.Item(Cafe, "Cafe on the corner")] });
+
+            var organization = await changed.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(Cafe, organization.Id);
+            Assert.Equal("Cafe on the corner", organization.Name);
+        }
+
+        [Fact]
+        public async Task RefusedTokenIsReportedThroughOnError()
+        {
+            await using var standIn = await Start(Data, out _);
+            var cache = NewCache();
+            var config = Config(standIn, organizationToken: "wrong");
+            var client = new WebSocketOrganizationClient(new OrganizationClient(config, Logger.None, cache), cache, Logger.None, config);
+            var failed = client.GetChangeOrganizationSetting().FirstAsync().ToTask();
+
+            client.Start();
+
+            await Assert.ThrowsAsync<ArgumentException>(() => failed.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+    }
+}
