@@ -148,6 +148,19 @@ namespace Stubs
             return $"{_data.Key}:{Convert.ToHexStringLower(hash)}";
         }
 
+        /// <summary>
+        /// Aborts every subscribed socket, as a network drop does.
+        /// </summary>
+        public void Drop()
+        {
+            lock (_subscriptions)
+            {
+                foreach (var (socket, _) in _subscriptions)
+                    socket.Abort();
+                _subscriptions.Clear();
+            }
+        }
+
         public ValueTask DisposeAsync()
         {
             _watch.Dispose();

@@ -22,15 +22,27 @@ namespace Clients.Ixtano.Tests
             var config = Config(standIn);
             var client = new WebSocketOrganizationClient(new OrganizationClient(config, Logger.None, cache), cache, Logger.None, config);
             var changed = client.GetChangeOrganizationSetting().FirstAsync().ToTask();
+            var changedAfterDrop = client.GetChangeOrganizationSetting().Skip(1).FirstAsync().ToTask();
 
             client.Start();
-            for (var i = 0; i < 100 && !standIn.Channels.Contains($"private-organization-fiscal-{Cafe}"); i++)
-                await Task.Delay(100);
+            await Subscribed(standIn);
             Write(dataFile, Data with { Organizations = [new Stubs.Item(Bakery, "Bakery"), new Stubs.Item(Cafe, "Cafe on the corner")] });
 
             var organization = await changed.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal(Cafe, organization.Id);
             Assert.Equal("Cafe on the corner", organization.Name);
+
+            // After a network drop the client reconnects and the subscribers keep receiving changes.
+            standIn.Drop();
+            await Subscribed(standIn);
+            Write(dataFile, Data with { Organizations = [new Stubs.Item(Bakery, "Bakery"), new Stubs.Item(Cafe, "Cafe by the park")] });
+            Assert.Equal("Cafe by the park", (await changedAfterDrop.WaitAsync(TimeSpan.FromSeconds(10))).Name);
+        }
+
+        private static async Task Subscribed(Stubs.StandIn standIn)
+        {
+            for (var i = 0; i < 100 && !standIn.Channels.Contains($"private-organization-fiscal-{Cafe}"); i++)
+                await Task.Delay(100);
         }
 
         [Fact]

@@ -150,9 +150,12 @@ namespace Clients.Ixtano.Clients
                 _logger?.Information("Соединение с сервером было успешно остановлено");
             }
             
-            // Any disconnect, clean or not, completes the subject; after that, subscribers receive
-            // no further notifications.
-            _organizationObserver.OnCompleted();
+            // Only a stop by the user or on dispose completes the subject; after any other disconnect
+            // the client reconnects and subscribers keep receiving notifications.
+            if (info?.Type == DisconnectionType.ByUser || info?.Type == DisconnectionType.Exit)
+            {
+                _organizationObserver.OnCompleted();
+            }
         }
 
         private void ReadResponseMessage(ResponseMessage msg)
