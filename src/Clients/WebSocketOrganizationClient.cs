@@ -11,7 +11,6 @@ using LazyCache;
 using Newtonsoft.Json;
 using Serilog;
 using Websocket.Client;
-using Uri = System.Uri;
 
 namespace Clients.Ixtano.Clients
 {
@@ -106,11 +105,10 @@ namespace Clients.Ixtano.Clients
                     throw new ArgumentException("Не удалось получить адрес для подключения к WebSocket");
                 }
 
-                var address = url;
                 _client?.GetOrganizations();
                 
                 // Without a message for 60 minutes the client reconnects.
-                _webSocket = new WebsocketClient(new Uri(address))
+                _webSocket = new WebsocketClient(new Uri(url))
                 {
                     Name = "OrganizationClient",
                     ReconnectTimeout = TimeSpan.FromMinutes(60)
