@@ -23,7 +23,7 @@ namespace Clients.Ixtano.Extensions
                 // Snapshot of the request for structured logging: form/query parameters, headers
                 // and the first body parameter. Duplicate parameter names would make ToDictionary
                 // throw, which the outer catch absorbs.
-                var requestDir = new
+                var requestInfo = new
                 {
                     Resource = request.Resource, 
                     Parameters = request.Parameters?.Where(i => i.Type == ParameterType.GetOrPost)
@@ -61,12 +61,12 @@ namespace Clients.Ixtano.Extensions
                     }
                     else
                     {
-                        logger?.Information(response.ErrorException, "[Error] {Method} {AbsolutePath} failed.\n{@Request}\n{@Response}", request.Method, client.BuildUri(request).AbsolutePath, requestDir, resultResponse);
+                        logger?.Information(response.ErrorException, "[Error] {Method} {AbsolutePath} failed.\n{@Request}\n{@Response}", request.Method, client.BuildUri(request).AbsolutePath, requestInfo, resultResponse);
                     }
                 }
                 else
                 {
-                    logger?.Information(response.ErrorException, "{Method} {AbsolutePath}\n{@Request}\n{@Response}", request.Method, client.BuildUri(request).AbsolutePath, requestDir, resultResponse);
+                    logger?.Information(response.ErrorException, "{Method} {AbsolutePath}\n{@Request}\n{@Response}", request.Method, client.BuildUri(request).AbsolutePath, requestInfo, resultResponse);
                 }
             }
             catch (Exception e)
@@ -96,13 +96,11 @@ namespace Clients.Ixtano.Extensions
             }
             catch (Exception e)
             {
-                var restResponse = new RestResponse<T>
+                return response = new RestResponse<T>
                 {
                     ErrorException = e,
                     ErrorMessage = e.Message,
                 };
-
-                return response = restResponse;
             }
             finally
             {
@@ -129,14 +127,11 @@ namespace Clients.Ixtano.Extensions
             }
             catch (Exception e)
             {
-                var restResponse = new RestResponse
+                return response = new RestResponse
                 {
                     ErrorException = e,
                     ErrorMessage = e.Message,
                 };
-
-                response = restResponse;
-                return restResponse;
             }
             finally
             {
@@ -196,7 +191,7 @@ namespace Clients.Ixtano.Extensions
         {
             if (client == null) throw new ArgumentNullException(nameof(client));
 
-            var keyValue = key ?? String.Format("{0}-{1}",  request.Resource,  request.Parameters?.Sum(_ => (long) (_?.Value?.GetHashCode() ?? 0)));
+            var keyValue = key ?? String.Format("{0}-{1}",  request.Resource,  request.Parameters?.Sum(parameter => (long) (parameter?.Value?.GetHashCode() ?? 0)));
             
             RestResponse<T>? result = null;
             // Without expires, the cache's default expiration policy applies; otherwise absolute
