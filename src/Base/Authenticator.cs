@@ -12,7 +12,7 @@ namespace Clients.Ixtano.Base
     public class Authenticator : IAuthenticator
     {
         /// <summary>
-        /// Обоснованная токеном BEARER
+        /// Токен для авторизации BEARER
         /// </summary>
         private readonly string _token;
 

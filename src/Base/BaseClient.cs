@@ -23,7 +23,7 @@ namespace Clients.Ixtano.Base
         public IAppCache AppCache { get; }
 
         /// <summary>
-        /// Растширенный лог
+        /// Расширенный лог
         /// </summary>
         public ILogger Logger { get; }
          

@@ -28,8 +28,7 @@ namespace Clients.Ixtano.Clients
                 {
                     Timeout = (int) TimeSpan.FromSeconds(30).TotalMilliseconds
                 };
-                // Unlike SaveFiscalCheque, this call is not retried or cached; each call hits the
-                // service.
+                // This call is not retried or cached; each call hits the service.
                 var response = RestClient.Execute<ProductsData>(request, Logger);
 
                 var productsData = response?.Data;
